@@ -121,24 +121,16 @@ namespace Draronia.Legalization
         /// </summary>
         public static string GetPublicKeyFromRSA()
         {
-            string publicKey = "";
-
             //把RSA的公钥转变成string类型
-            publicKey = rsa.ToXmlString(false);
-
-            return publicKey;
+            return rsa.ToXmlString(false);
         }
         /// <summary>
         /// 得到RSA的私钥
         /// </summary>
         public static string GetPrivateKeyFromRSA()
         {
-            string privateKey = "";
-
             //把RSA的私钥转变成string类型
-            privateKey = rsa.ToXmlString(true);
-
-            return privateKey;
+            return rsa.ToXmlString(true);
         }
         /// <summary>
         /// 得到RSA的签名
