@@ -139,24 +139,20 @@ namespace Draronia.Legalization
         /// <param name="PrivateKey">用来加密的私钥</param>
         public static string GetCiphertextFromRSA(string Plaintext, string PrivateKey)
         {
-            string key = PrivateKey;
-            string SignCode = "";
             using (RSACryptoServiceProvider provider = new RSACryptoServiceProvider())
             {
                 //用定制的私钥初始化RSA加密类
-                provider.FromXmlString(key);
+                provider.FromXmlString(PrivateKey);
 
-                RSAPKCS1SignatureFormatter _Formatter = new RSAPKCS1SignatureFormatter(provider);
-                _Formatter.SetHashAlgorithm("SHA1");
+                RSAPKCS1SignatureFormatter formatter = new RSAPKCS1SignatureFormatter(provider);
+                formatter.SetHashAlgorithm("SHA1");
 
-                byte[] tyn = Encoding.ASCII.GetBytes(Plaintext);
-                SHA1Managed _hasher = new SHA1Managed();
-                byte[] Hash = _hasher.ComputeHash(tyn);
-                byte[] signdHashValue = _Formatter.CreateSignature(Hash);
+                SHA1Managed hasher = new SHA1Managed();
+                byte[] hashdata = hasher.ComputeHash(Encoding.ASCII.GetBytes(Plaintext));
+                byte[] signedHashValue = formatter.CreateSignature(hashdata);
                 //注意这里得到的签名是一个byte类型的数组
-                SignCode = Convert.ToBase64String(signdHashValue);
+                return Convert.ToBase64String(signedHashValue);
             }
-            return SignCode;
         }
         /// <summary>
         /// 验证RSA签名
